@@ -666,6 +666,7 @@ namespace CmUpdate
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
+                BtnEnabled();
                 sb.Clear();
                 sb.Append("0"); sb.Append(stickNo); sb.Append(".zip");
                 zipName = sb.ToString();
