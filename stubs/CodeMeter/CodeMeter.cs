@@ -47,6 +47,7 @@ namespace CodeMeter
     {
         private const string cUpdWord = "[Update ";
         private const string cFucWord = "FirmUpdateCounter=";
+        private const string cSticksVariable = "CODEMETER_STICKS";
 
         private string mLastError = "";
 
@@ -178,7 +179,7 @@ namespace CodeMeter
         private static List<Stick> ReadSticks()
         {
             List<Stick> sticks = new List<Stick>();
-            string path = Environment.GetEnvironmentVariable("CODEMETER_STICKS");
+            string path = Environment.GetEnvironmentVariable(cSticksVariable);
             if (string.IsNullOrEmpty(path) || !File.Exists(path)) return sticks;
             foreach (string line in File.ReadAllLines(path))
             {
@@ -210,7 +211,7 @@ namespace CodeMeter
                 }
                 lines.Add(line);
             }
-            File.WriteAllLines(Environment.GetEnvironmentVariable("CODEMETER_STICKS"), lines);
+            File.WriteAllLines(Environment.GetEnvironmentVariable(cSticksVariable), lines);
         }
     }
 }
