@@ -56,7 +56,7 @@ namespace CmUpdate
         private bool mbInstall = false;
         private bool mbDebug = false;
         private string msStickNo = "";
-        private int mnFrimUc = 0;
+        private int mnFirmUc = 0;
         private bool mbUpdate = false;
         //CodeMeterのAPIオブジェクト宣言
         private Api cmApi = new Api();
@@ -147,7 +147,7 @@ namespace CmUpdate
             if (mbAuto == true)
             {
                 // 対象更新ファイルの確認
-                cnt = CHeckRauFile(lblSelectFolder.Text);
+                cnt = CheckRauFile(lblSelectFolder.Text);
                 // 対象更新ファイル
                 if (cnt == 0)
                 {
@@ -271,7 +271,7 @@ namespace CmUpdate
         /// </summary>
         /// <param name="FindFolder">SrcFolder</param>
         /// <returns>Raufileの個数</returns>
-        private int CHeckRauFile(string FindFolder)
+        private int CheckRauFile(string FindFolder)
         {
             string[] filesArray = System.IO.Directory.GetFiles(FindFolder, "*" + cExtRauWord, SearchOption.TopDirectoryOnly);
             return filesArray.Length;
@@ -279,7 +279,7 @@ namespace CmUpdate
 
         private int GetFirmUpdateCounterFromWibuCmRau(string KeyNo, string FileName)
         {
-            string ucAsc = FIRM_CODE.ToString();
+            string firmCodeAsc = FIRM_CODE.ToString();
             string UpdAsc;
             string keyserialNoAsc = "";
             int uc_find = -1;
@@ -295,9 +295,9 @@ namespace CmUpdate
                 }
             }
             // 会社コードがあるか
-            if (UpdAsc.IndexOf(ucAsc) == -1) return -1;
+            if (UpdAsc.IndexOf(firmCodeAsc) == -1) return -1;
             // シリアル番号取得
-            keyserialNoAsc = UpdAsc.Substring(cUpdWord.Length, (UpdAsc.IndexOf(ucAsc) - cUpdWord.Length) - 1);
+            keyserialNoAsc = UpdAsc.Substring(cUpdWord.Length, (UpdAsc.IndexOf(firmCodeAsc) - cUpdWord.Length) - 1);
             // 会社コードに対するプロテクトキー番号比較
             if (string.Compare(KeyNo, keyserialNoAsc) != 0) return -1;
 
@@ -422,9 +422,9 @@ namespace CmUpdate
         {
             uint Proc = 0;
             // デバッグ中は、プロテクトキー認識なしで
-            if (mbDebug == true && msStickNo != "" && mnFrimUc != 0)
+            if (mbDebug == true && msStickNo != "" && mnFirmUc != 0)
             {
-                return mnFrimUc;
+                return mnFirmUc;
             }
             // BoxInfoを取得
             CodeMeter.CmBoxInfo[] boxInfoArry = cmApi.CmGetBoxes(hCmse, CmGetBoxesOption.IncludeFieldFirmware);
@@ -533,7 +533,7 @@ namespace CmUpdate
                     }
                     else if (atr.Name == cAtrUC)
                     {
-                        mnFrimUc = int.Parse(atr.Value);
+                        mnFirmUc = int.Parse(atr.Value);
                     }
                     else if (atr.Name == cAtrUpdate)
                     {
@@ -666,7 +666,7 @@ namespace CmUpdate
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
-                BtnEnabled();
+                BtnDisable();
                 sb.Clear();
                 sb.Append("0"); sb.Append(stickNo); sb.Append(".zip");
                 zipName = sb.ToString();
@@ -758,7 +758,7 @@ namespace CmUpdate
         /// <summary>
         /// ダウンロード中は、ボタンをdisable
         /// </summary>
-        private void BtnEnabled()
+        private void BtnDisable()
         {
             btnDirect.Enabled = false;
             btnOpen.Enabled = false;
