@@ -545,7 +545,7 @@ namespace CmUpdate
             sb.Append(@"\");
             // 参照先によって、使うものが違う
             sb.Append(s);
-            mSelectFolder = sb.ToString(); ;
+            mSelectFolder = sb.ToString();
         }
         //**************************************************************************/
         //
@@ -653,7 +653,6 @@ namespace CmUpdate
         {
             int r = 0;
             string stickNo;
-            string sCut;
             string zipName;
             string url;
             string strTemp = "";
@@ -766,7 +765,7 @@ namespace CmUpdate
 
         private string SetPrepTemp(string sChild)
         {
-            string sChildName = System.IO.Path.GetTempPath() + sChild; ;
+            string sChildName = System.IO.Path.GetTempPath() + sChild;
             if (Directory.Exists(sChildName) == true)
             {
                 // TEMP削除
