@@ -742,7 +742,7 @@ namespace CmUpdate
             string sChildName;
             string dest;
 
-            sChildName = SetPrepTemp(System.IO.Path.GetFileNameWithoutExtension("CmUpdate") + @"\");  // Temp
+            sChildName = SetPrepTemp(System.IO.Path.GetFileNameWithoutExtension(cChildTempFolderName) + @"\");  // Temp
             for (int s = 0; s < FilesArray.Length; s++)
             {
                 mLm.LogMakeGo(true, "[オリジナルファイル]", string.Format("[{0}] [{1}]", s, FilesArray[s]));
