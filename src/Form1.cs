@@ -66,7 +66,7 @@ namespace CmUpdate
         private LogMake.LogMake mLm = null;
         // エラー使用逃避の為、グローバル化
         private string msError = "";
-        // CM＿SｔIｃｋのさlstに追加している
+        // CM-Stickに適用する更新ファイル情報のリスト
         List<CmRauInfo> mCmList = new List<CmRauInfo>();
         #endregion
 
